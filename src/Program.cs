@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 internal static class Program
@@ -23,8 +24,10 @@ internal static class Program
             if (instalado) {
                 string argumentos = "\"" + Path.Combine(baseDir, "transcriptor_gui.py") + "\"";
                 foreach (string a in args) {
-                    // Quoting keeps an argument containing spaces as one argument.
-                    argumentos += " \"" + a + "\"";
+                    // Quoting keeps an argument containing spaces as one argument; quotes are escaped and the
+                    // backslashes before them or the closing quote doubled, so the child gets each argument as given.
+                    string escapado = Regex.Replace(a, @"(\\*)""", @"$1$1\""");
+                    argumentos += " \"" + Regex.Replace(escapado, @"(\\+)\z", "$1$1") + "\"";
                 }
                 psi = new ProcessStartInfo(pythonw, argumentos);
             } else {

@@ -11,13 +11,15 @@ check() {
     if [ "$2" = "$3" ]; then pass=$((pass + 1)); else fail=$((fail + 1)); printf 'FAIL %s:\n%s\n' "$1" "$2"; fi
 }
 # The stand-in inherits the pipe, so $(...) also waits for its report.
-run() { out=$(mono TorviVik.exe "$@"; echo "salida $?" > salida); cat salida; echo "$out"; }
+run() { out=$(timeout 60 mono TorviVik.exe "$@"; echo "salida $?" > salida); cat salida; echo "$out"; }
 fin="carpeta: $app
 PATH: $app/bin"
-check "abrir el transcriptor" "$(run "entrevista 1.wav" notas.mp3)" "salida 0
+check "abrir el transcriptor" "$(run "entrevista 1.wav" 'C:\grabaciones\' 'dijo "hola"' notas.mp3)" "salida 0
 pythonw.exe
 [$app/transcriptor_gui.py]
 [entrevista 1.wav]
+[C:\grabaciones\]
+[dijo \"hola\"]
 [notas.mp3]
 $fin"
 rm -r venv/Lib/site-packages/torch
